@@ -12,6 +12,7 @@ using Mafi.Unity.UiToolkit.Library;
 using Mafi.Unity.InputControl;
 
 namespace BatteryStorageMod.Ui;
+using BatteryMode = BatteryStorageMod.BatteryStorage.BatteryMode;
 
 /// <summary>
 /// Registered as itself so the game can resolve this inspector for BatteryStorage entities.
