@@ -34,8 +34,6 @@ namespace Mafi
         public readonly int Value;
 
         public Electricity(int value) { Value = value; }
-
-        public override string ToString() => Value + " kW";
     }
 
     public readonly struct Computing

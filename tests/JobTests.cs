@@ -1,5 +1,6 @@
 using BatteryStorageMod.Ui;
 using EVVANOR.StorageMOD;
+using Example;
 using Mafi;
 using Mafi.Core.Factory.ElectricPower;
 using Xunit;
@@ -55,8 +56,7 @@ public class JobTests
         var game = new Game();
         BatteryStorage loaded = game.SaveAndLoad(game.Station().Run(Mode.Charge, 2), out _);
         Assert.Equal((Mode.Charge, 1000, true, false), (loaded.Mode, loaded.CurrentCharge, loaded.IsCharging, loaded.IsDischarging));
-        game.SaveAndLoad(loaded, out int demandAfterLoad);
-        Assert.Equal(500, demandAfterLoad);
+        Assert.Equal(500, game.SavedDemand(loaded));
         Assert.Equal(game.StationProto.Costs.Maintenance, loaded.Maintenance.Costs);
     }
 

@@ -1,5 +1,7 @@
 using System;
 using EVVANOR.StorageMOD;
+using Example;
+using Mafi.Core.Mods;
 using Mafi.Core.Prototypes;
 using Xunit;
 using Mode = BatteryStorageMod.BatteryStorage.BatteryMode;
@@ -32,8 +34,7 @@ public class SimulationRuleTests
         BatteryStorage full = game.Station(selfDischargeRate: 0f).Run(Mode.Charge, 21);
         Assert.Equal(10000, full.CurrentCharge);
         Assert.False(full.IsCharging || full.IsDischarging);
-        game.SaveAndLoad(full, out int demand);
-        Assert.Equal(0, demand);
+        Assert.Equal(0, game.SavedDemand(full));
     }
 
     [Fact]
@@ -58,8 +59,7 @@ public class SimulationRuleTests
         station.SimUpdate();
         Assert.False(station.IsCharging || station.IsDischarging);
         Assert.Equal(1998, station.CurrentCharge);
-        game.SaveAndLoad(station, out int demand);
-        Assert.Equal(0, demand);
+        Assert.Equal(0, game.SavedDemand(station));
     }
 }
 
@@ -77,7 +77,8 @@ public class RegistrationRuleTests
     [Fact]
     public void Registration_without_the_mainframe_throws()
     {
-        Assert.Throws<InvalidOperationException>(() => new Game(withMainframe: false));
+        var mod = new ModDefinition(new ModManifest(AppContext.BaseDirectory));
+        Assert.Throws<InvalidOperationException>(() => mod.RegisterPrototypes(new ProtoRegistrator(new ProtosDb())));
     }
 }
 
