@@ -204,12 +204,11 @@ namespace Mafi.Core.Syncers
 
 namespace Mafi.Unity.Ui.Library.Inspectors
 {
-    public sealed class PanelWithHeader : UiComponent
+    public sealed class PanelWithHeader : Container
     {
-        private readonly UiComponent[] m_content;
         private LocStrFormatted m_title;
 
-        internal PanelWithHeader(UiComponent[] content) { m_content = content; }
+        internal PanelWithHeader(UiComponent[] content) : base("\n") => Array.ForEach(content, Add);
 
         public PanelWithHeader Title(LocStrFormatted title)
         {
@@ -217,9 +216,7 @@ namespace Mafi.Unity.Ui.Library.Inspectors
             return this;
         }
 
-        internal override IEnumerable<UiComponent> Children => m_content;
-
-        public override string ToText() => $"== {m_title} ==\n" + string.Join("\n", m_content.Select(c => c.ToText()));
+        public override string ToText() => $"== {m_title} ==\n" + base.ToText();
     }
 
     /// <summary>The window that the game opens when the player clicks an entity.</summary>
