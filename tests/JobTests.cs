@@ -43,10 +43,10 @@ public class JobTests
     }
 
     [Fact]
-    public void Simulation_charges_the_rate_each_step()
+    public void Simulation_charges_the_rate_at_its_efficiency_each_step()
     {
         BatteryStorage station = new Game().Station().Run(Mode.Charge, 2);
-        Assert.Equal(1000, station.CurrentCharge);
+        Assert.Equal(900, station.CurrentCharge);
         Assert.True(station.IsCharging);
     }
 
@@ -55,7 +55,7 @@ public class JobTests
     {
         var game = new Game();
         BatteryStorage loaded = game.SaveAndLoad(game.Station().Run(Mode.Charge, 2), out _);
-        Assert.Equal((Mode.Charge, 1000, true, false), (loaded.Mode, loaded.CurrentCharge, loaded.IsCharging, loaded.IsDischarging));
+        Assert.Equal((Mode.Charge, 900, true, false), (loaded.Mode, loaded.CurrentCharge, loaded.IsCharging, loaded.IsDischarging));
         Assert.Equal(500, game.SavedDemand(loaded));
         Assert.Equal(game.StationProto.Costs.Maintenance, loaded.Maintenance.Costs);
     }
@@ -74,7 +74,7 @@ public class JobTests
     {
         BatteryStorage station = new Game().Station().Run(Mode.Auto, 4);
         BatteryStorageInspector inspector = station.OpenInspector();
-        Assert.Equal("Working\n== Production ==\n电量 1998 / 10000\n进度 19\n状态 充电中\n模式 [>自动<] [充电模式] [放电模式]", inspector.ToText());
+        Assert.Equal("Working\n== Production ==\n电量 1799 / 10000\n进度 17\n状态 充电中\n模式 [>自动<] [充电模式] [放电模式]", inspector.ToText());
 
         inspector.ClickButton(ModTranslation.Get("Discharge Mode"));
         inspector.SyncUpdate();

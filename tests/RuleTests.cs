@@ -19,9 +19,9 @@ public class SimulationRuleTests
     [Fact]
     public void Self_discharge_is_truncated_to_whole_units()
     {
-        BatteryStorage station = new Game().Station().Run(Mode.Charge, 2).Run(Mode.Discharge, 1);
-        Assert.Equal(999, station.CurrentCharge);
-        Assert.Equal(999, station.Run(Mode.Discharge, 1).CurrentCharge);
+        BatteryStorage station = new Game().Station().Run(Mode.Charge, 3).Run(Mode.Discharge, 1);
+        Assert.Equal(1349, station.CurrentCharge);
+        Assert.Equal(900, new Game().Station().Run(Mode.Charge, 2).Run(Mode.Discharge, 1).CurrentCharge);
     }
 
     [Fact]
@@ -31,7 +31,7 @@ public class SimulationRuleTests
         BatteryStorage empty = game.Station().Run(Mode.Discharge, 1);
         Assert.False(empty.IsDischarging || empty.IsCharging);
 
-        BatteryStorage full = game.Station(selfDischargeRate: 0f).Run(Mode.Charge, 21);
+        BatteryStorage full = game.Station(selfDischargeRate: 0f).Run(Mode.Charge, 24);
         Assert.Equal(10000, full.CurrentCharge);
         Assert.False(full.IsCharging || full.IsDischarging);
         Assert.Equal(0, game.SavedDemand(full));
@@ -41,7 +41,7 @@ public class SimulationRuleTests
     public void Auto_discharges_when_full_and_charges_again_below_full()
     {
         var game = new Game();
-        BatteryStorage lossless = game.Station(selfDischargeRate: 0f).Run(Mode.Auto, 21);
+        BatteryStorage lossless = game.Station(selfDischargeRate: 0f).Run(Mode.Auto, 24);
         Assert.True(lossless.IsDischarging && !lossless.IsCharging);
 
         // With the registered rate a full station loses 10 before the check, and charges again.
@@ -58,7 +58,7 @@ public class SimulationRuleTests
         station.SetPaused(true);
         station.SimUpdate();
         Assert.False(station.IsCharging || station.IsDischarging);
-        Assert.Equal(1998, station.CurrentCharge);
+        Assert.Equal(1799, station.CurrentCharge);
         Assert.Equal(0, game.SavedDemand(station));
     }
 }

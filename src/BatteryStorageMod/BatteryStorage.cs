@@ -243,9 +243,9 @@ namespace BatteryStorageMod
                     // 充电模式: 优先充电
                     if (m_currentCharge < MaxCharge)
                     {
-                        int chargeAmount = GetTypedPrototype().MaxChargeRate.Value;
-                        // The charge is capped at capacity; with 9800 stored and a rate of 500 the
-                        // result is 10000, not 10300.
+                        int chargeAmount = (int)(GetTypedPrototype().MaxChargeRate.Value * GetTypedPrototype().ChargeEfficiency);
+                        // The rate drawn is stored at the charge efficiency and capped at capacity;
+                        // with 9800 stored, 500 at 0.9 gives 10000, not 10250.
                         m_currentCharge = Math.Min(m_currentCharge + chargeAmount, MaxCharge);
                         m_isCharging = true;
                         m_isDischarging = false;
@@ -281,7 +281,7 @@ namespace BatteryStorageMod
                     if (m_currentCharge < MaxCharge)
                     {
                         // 正常充电
-                        int chargeAmount = GetTypedPrototype().MaxChargeRate.Value;
+                        int chargeAmount = (int)(GetTypedPrototype().MaxChargeRate.Value * GetTypedPrototype().ChargeEfficiency);
                         m_currentCharge = Math.Min(m_currentCharge + chargeAmount, MaxCharge);
                         m_isCharging = true;
                         m_isDischarging = false;

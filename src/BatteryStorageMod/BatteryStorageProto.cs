@@ -53,8 +53,8 @@ namespace BatteryStorageMod
             float dischargeEfficiency, float selfDischargeRate, LayoutEntityProto.Gfx graphics)
             : base(id, strings, layout, costs, computingGenerated, electricityConsumed, graphics)
         {
-            // The efficiencies and the discharge rate are stored here, but the station's update
-            // reads only capacity, charge rate and self-discharge rate.
+            // The discharge efficiency and rate are stored here, but the station's update reads
+            // only capacity, charge rate, charge efficiency and self-discharge rate.
             MaxStorageCapacity = maxStorageCapacity;
             MaxChargeRate = maxChargeRate;
             MaxDischargeRate = maxDischargeRate;

@@ -135,9 +135,9 @@ namespace EVVANOR.StorageMOD
 
         private static string Unescape(string s)
         {
-            // Escapes are replaced in this fixed order; other JSON escapes such as unicode
-            // sequences are left as written.
-            return s.Replace("\\\"", "\"").Replace("\\\\", "\\").Replace("\\n", "\n").Replace("\\t", "\t");
+            // Escapes are replaced in one pass, so an escaped backslash never joins the next
+            // letter; other JSON escapes such as unicode sequences are left as written.
+            return Regex.Replace(s, @"\\([""\\nt])", m => m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value == "t" ? "\t" : m.Groups[1].Value);
         }
 
         private static void AddRange(this Dictionary<string, string> dict, Dictionary<string, string> other)
