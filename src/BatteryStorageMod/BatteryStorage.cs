@@ -6,7 +6,6 @@ using Mafi.Core.Entities.Static.Layout;
 using Mafi.Core.Maintenance;
 using Mafi.Serialization;
 using System;
-using BatteryStorageMod;
 
 namespace BatteryStorageMod
 {

@@ -11,7 +11,6 @@ using Mafi.Core.Maintenance;
 using Mafi.Core.Mods;
 using Mafi.Core.Prototypes;
 using System;
-using BatteryStorageMod;
 using EVVANOR.StorageMOD;
 
 namespace BatteryStorageMod
