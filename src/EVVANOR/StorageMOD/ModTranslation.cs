@@ -137,7 +137,7 @@ namespace EVVANOR.StorageMOD
         {
             // Escapes are replaced in one pass, so an escaped backslash never joins the next
             // letter; other JSON escapes such as unicode sequences are left as written.
-            return Regex.Replace(s, @"\\([""\\nt])", m => m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value == "t" ? "\t" : m.Groups[1].Value);
+            return Regex.Replace(s, @"\\([""\\nt])", m => m.Groups[1].Value switch { "n" => "\n", "t" => "\t", var escaped => escaped });
         }
 
         private static void AddRange(this Dictionary<string, string> dict, Dictionary<string, string> other)
